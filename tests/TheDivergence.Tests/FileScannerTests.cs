@@ -32,6 +32,27 @@ public class FileScannerTests
     }
 
     [Fact]
+    public void Compare_TellsApartFoldersWhoseNamesStartAlike_InEitherOrder_GivenWithTrailingSeparators()
+    {
+        using var temp = new TempFolder();
+        var inProj = temp.Write("proj/a.txt", "one\n");
+        var inBackup = temp.Write("proj-backup/a.txt", "two\n");
+
+        foreach (var order in new[] { new[] { "proj", "proj-backup" }, new[] { "proj-backup", "proj" } })
+        {
+            var scanner = new FileScanner();
+            foreach (var name in order)
+                scanner.AddFolder(temp.Combine(name) + Path.DirectorySeparatorChar);
+
+            var group = Assert.Single(scanner.Scan());
+            Assert.Equal(new[] { inBackup, inProj }, group.Paths.Order(StringComparer.Ordinal));
+            var labels = PathLabels.ShortestDistinguishingLabels(scanner.Folders);
+            Assert.Equal(order, labels);
+            Assert.Equal("proj-backup", PathLabels.MakeFileLabel(inBackup, scanner.Folders, labels));
+        }
+    }
+
+    [Fact]
     public void AddFolder_KeepsOneEntryPerFolder_AndRemoveFolderRemovesIt()
     {
         using var temp = new TempFolder();

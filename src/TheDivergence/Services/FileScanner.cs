@@ -12,14 +12,14 @@ public sealed class FileScanner
 
     public void AddFolder(string folder)
     {
-        var norm = Path.GetFullPath(folder);
+        var norm = Path.TrimEndingDirectorySeparator(Path.GetFullPath(folder));
         if (!_folders.Contains(norm))
             _folders.Add(norm);
     }
 
     public void RemoveFolder(string folder)
     {
-        var norm = Path.GetFullPath(folder);
+        var norm = Path.TrimEndingDirectorySeparator(Path.GetFullPath(folder));
         _folders.Remove(norm);
     }
 
@@ -83,7 +83,7 @@ public sealed class FileScanner
                 {
                     foreach (var root in _folders)
                     {
-                        if (dir.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+                        if (dir.Equals(root, StringComparison.OrdinalIgnoreCase) || dir.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                         {
                             distinctRoots.Add(root);
                             break;

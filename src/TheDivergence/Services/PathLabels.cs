@@ -96,7 +96,7 @@ public static class PathLabels
 
         for (int i = 0; i < folders.Count; i++)
         {
-            if (dir.StartsWith(folders[i], StringComparison.OrdinalIgnoreCase))
+            if (dir.Equals(folders[i], StringComparison.OrdinalIgnoreCase) || dir.StartsWith(folders[i] + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 var sub = dir.Length > folders[i].Length ? dir[(folders[i].Length + 1)..] : string.Empty;
                 return string.IsNullOrEmpty(sub) ? folderLabels[i] : $"{folderLabels[i]}/{sub}";
@@ -118,7 +118,7 @@ public static class PathLabels
 
         for (int i = 0; i < folders.Count; i++)
         {
-            if (dir.StartsWith(folders[i], StringComparison.OrdinalIgnoreCase))
+            if (dir.Equals(folders[i], StringComparison.OrdinalIgnoreCase) || dir.StartsWith(folders[i] + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 var sub = dir.Length > folders[i].Length ? dir[(folders[i].Length + 1)..] : string.Empty;
                 var name = folderLabels[i];
