@@ -652,7 +652,7 @@ namespace TheDivergence
             if (await dialog.ShowAsync() == ContentDialogResult.Primary)
             {
                 var patterns = patternBox.Text
-                    .Split('\n')
+                    .Split('\r', '\n')
                     .Select(l => l.Trim())
                     .Where(l => !string.IsNullOrEmpty(l) && !l.StartsWith('#'))
                     .ToList();
