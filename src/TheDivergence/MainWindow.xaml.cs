@@ -366,7 +366,9 @@ namespace TheDivergence
 
             string leftLabel = PathLabels.MakeFileLabel(left, _scanner.Folders, _folderLabels);
             string rightLabel = PathLabels.MakeFileLabel(right, _scanner.Folders, _folderLabels);
-            ComparisonHeader.Text = result.HasChanges
+            ComparisonHeader.Text = result.Error != null
+                ? $"{leftLabel}  vs  {rightLabel} (cannot read: {result.Error})"
+                : result.HasChanges
                 ? $"{leftLabel}  vs  {rightLabel}"
                 : $"{leftLabel}  vs  {rightLabel} (identical)";
 

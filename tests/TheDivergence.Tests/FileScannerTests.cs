@@ -29,6 +29,12 @@ public class FileScannerTests
         Assert.True(diff.HasChanges);
         Assert.Equal(2, diff.AddedCount);
         Assert.Equal(1, diff.RemovedCount);
+
+        var missing = temp.Combine("beta/missing.txt");
+        Assert.False(FileComparator.FilesIdentical(missing, temp.Combine("alpha/missing.txt")));
+        var unreadable = FileComparator.CompareFiles(left, missing);
+        Assert.NotNull(unreadable.Error);
+        Assert.Empty(unreadable.Lines);
     }
 
     [Fact]

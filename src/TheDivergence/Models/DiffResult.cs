@@ -6,4 +6,5 @@ public sealed class DiffResult
     public bool HasChanges { get; set; }
     public int AddedCount { get; set; }
     public int RemovedCount { get; set; }
+    public string? Error { get; set; }
 }

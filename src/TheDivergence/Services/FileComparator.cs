@@ -6,21 +6,30 @@ public static class FileComparator
 {
     public static string ReadFile(string path)
     {
-        try { return File.ReadAllText(path); }
-        catch { return string.Empty; }
+        return File.ReadAllText(path);
     }
 
     public static DiffResult CompareFiles(string leftPath, string rightPath)
     {
-        var leftContent = ReadFile(leftPath);
-        var rightContent = ReadFile(rightPath);
+        string leftContent, rightContent;
+        try
+        {
+            leftContent = ReadFile(leftPath);
+            rightContent = ReadFile(rightPath);
+        }
+        catch (Exception ex) { return new DiffResult { Error = ex.Message }; }
         return ComputeDiff(leftContent, rightContent);
     }
 
     public static bool FilesIdentical(string pathA, string pathB)
     {
-        var linesA = SplitLines(ReadFile(pathA));
-        var linesB = SplitLines(ReadFile(pathB));
+        string[] linesA, linesB;
+        try
+        {
+            linesA = SplitLines(ReadFile(pathA));
+            linesB = SplitLines(ReadFile(pathB));
+        }
+        catch { return false; }
 
         if (linesA.Length != linesB.Length)
             return false;

@@ -52,7 +52,7 @@ public sealed class FileScanner
 
             try
             {
-                foreach (var filePath in Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories))
+                foreach (var filePath in Directory.EnumerateFiles(folder, "*", new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true, AttributesToSkip = 0 }))
                 {
                     var filename = Path.GetFileName(filePath);
                     if (!MatchesPatterns(filename))
