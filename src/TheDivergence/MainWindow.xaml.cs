@@ -35,15 +35,15 @@ namespace TheDivergence
         private DispatcherTimer? _notificationTimer;
 
         // Colors for diff display
-        private static readonly global::Microsoft.UI.Xaml.Media.SolidColorBrush AddedBg = new(global::Windows.UI.Color.FromArgb(40, 50, 205, 50));
-        private static readonly global::Microsoft.UI.Xaml.Media.SolidColorBrush RemovedBg = new(global::Windows.UI.Color.FromArgb(40, 220, 50, 50));
-        private static readonly global::Microsoft.UI.Xaml.Media.SolidColorBrush AddedFg = new(global::Windows.UI.Color.FromArgb(255, 100, 220, 100));
-        private static readonly global::Microsoft.UI.Xaml.Media.SolidColorBrush RemovedFg = new(global::Windows.UI.Color.FromArgb(255, 255, 100, 100));
-        private static readonly global::Microsoft.UI.Xaml.Media.SolidColorBrush UnchangedFg = new(global::Windows.UI.Color.FromArgb(255, 210, 210, 210));
-        private static readonly global::Microsoft.UI.Xaml.Media.SolidColorBrush DiffIndicator = new(global::Windows.UI.Color.FromArgb(255, 224, 28, 36));
-        private static readonly global::Microsoft.UI.Xaml.Media.SolidColorBrush BarGreen = new(global::Windows.UI.Color.FromArgb(255, 46, 160, 67));
-        private static readonly global::Microsoft.UI.Xaml.Media.SolidColorBrush BarRed = new(global::Windows.UI.Color.FromArgb(255, 218, 54, 51));
-        private static readonly global::Microsoft.UI.Xaml.Media.SolidColorBrush LineNumFg = new(global::Windows.UI.Color.FromArgb(255, 120, 120, 130));
+        private static readonly SolidColorBrush AddedBg = new(Windows.UI.Color.FromArgb(40, 50, 205, 50));
+        private static readonly SolidColorBrush RemovedBg = new(Windows.UI.Color.FromArgb(40, 220, 50, 50));
+        private static readonly SolidColorBrush AddedFg = new(Windows.UI.Color.FromArgb(255, 100, 220, 100));
+        private static readonly SolidColorBrush RemovedFg = new(Windows.UI.Color.FromArgb(255, 255, 100, 100));
+        private static readonly SolidColorBrush UnchangedFg = new(Windows.UI.Color.FromArgb(255, 210, 210, 210));
+        private static readonly SolidColorBrush DiffIndicator = new(Windows.UI.Color.FromArgb(255, 224, 28, 36));
+        private static readonly SolidColorBrush BarGreen = new(Windows.UI.Color.FromArgb(255, 46, 160, 67));
+        private static readonly SolidColorBrush BarRed = new(Windows.UI.Color.FromArgb(255, 218, 54, 51));
+        private static readonly SolidColorBrush LineNumFg = new(Windows.UI.Color.FromArgb(255, 120, 120, 130));
         private static readonly FontFamily MonoFont = new("Consolas");
 
         public MainWindow(List<string>? initialFolders = null, string? patternsFile = null)
@@ -56,7 +56,7 @@ namespace TheDivergence
             SetTitleBar(AppTitleBar);
 
             // Resize window
-            AppWindow.Resize(new global::Windows.Graphics.SizeInt32(1200, 800));
+            AppWindow.Resize(new Windows.Graphics.SizeInt32(1200, 800));
 
             // Set icon
             AppWindow.SetIcon("Assets/TheDivergence.ico");
@@ -395,7 +395,7 @@ namespace TheDivergence
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
                 if (line.Type != DiffLineType.Unchanged)
-                    grid.Background = (line.Type == DiffLineType.Added ? AddedBg : RemovedBg);
+                    grid.Background = line.Type == DiffLineType.Added ? AddedBg : RemovedBg;
 
                 // Left line number
                 var leftNum = new TextBlock
@@ -508,7 +508,7 @@ namespace TheDivergence
                 return;
 
             var transform = rows[lineIndex].TransformToVisual(DiffRepeater);
-            var position = transform.TransformPoint(new global::Windows.Foundation.Point(0, 0));
+            var position = transform.TransformPoint(new Windows.Foundation.Point(0, 0));
 
             double viewportHalf = DiffScrollViewer.ViewportHeight / 2;
             double targetY = position.Y - viewportHalf;
@@ -669,7 +669,7 @@ namespace TheDivergence
             string runtime = RuntimeInformation.FrameworkDescription;
             string config = "Release";
             DateTime buildDate = File.GetLastWriteTime(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            string buildDateString = buildDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+            string buildDateString = buildDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 
             var dialog = new ContentDialog
             {
@@ -682,11 +682,11 @@ namespace TheDivergence
                         new TextBlock { Text = "TheDivergence", FontSize = 18, FontWeight = FontWeights.Bold },
                         new TextBlock { Text = "Version 0.2.0" },
                         new TextBlock { Text = "Multi-folder file comparison tool." },
-                        new TextBlock { Text = "© 2025 RallaRo", Foreground = (Microsoft.UI.Xaml.Media.Brush)Application.Current.Resources["TextFillColorSecondaryBrush"] },
+                        new TextBlock { Text = "© 2025 RallaRo", Foreground = (Brush)Application.Current.Resources["TextFillColorSecondaryBrush"] },
                         new TextBlock { Text = "License: MIT" },
                         new TextBlock { Text = $"Runtime: {runtime}\nConfig: {config}\nBuilt: {buildDateString}",
                                        FontSize = 11,
-                                       Foreground = (Microsoft.UI.Xaml.Media.Brush)Application.Current.Resources["TextFillColorSecondaryBrush"],
+                                       Foreground = (Brush)Application.Current.Resources["TextFillColorSecondaryBrush"],
                                        IsTextSelectionEnabled = true }
                     }
                 },
@@ -709,7 +709,7 @@ namespace TheDivergence
                 var items = await e.DataView.GetStorageItemsAsync();
                 foreach (var item in items)
                 {
-                    if (item is Windows.Storage.StorageFolder folder)
+                    if (item is StorageFolder folder)
                         _scanner.AddFolder(folder.Path);
                 }
                 UpdateFoldersDisplay();
