@@ -161,7 +161,7 @@ public sealed class FileScanner
             }
             else if (starPi >= 0)
             {
-                starTi = ++starTi;
+                starTi++;
                 ti = starTi;
                 pi = starPi + 1;
             }
